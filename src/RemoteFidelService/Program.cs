@@ -57,7 +57,7 @@ namespace RemoteFidelService
       if (runAsService)
       {
         ApiService TheService = new ApiService();
-        TheService.ServiceName = MercatorApi.Api.JustStem(System.Reflection.Assembly.GetExecutingAssembly().Location);
+        TheService.ServiceName = TorlevikApi.Api.JustStem(System.Reflection.Assembly.GetExecutingAssembly().Location);
         ServiceBase[] ServicesToRun = new ServiceBase[] { TheService };
         ServiceBase.Run(ServicesToRun);
       }
