@@ -26,14 +26,18 @@ namespace RemoteFidelService
               case "install":
               case "i":
                 runAsService = false;
-                SelfInstaller.InstallMe();
-                Console.WriteLine(FenvoToApi.ServiceInstalledMessage);
+                if (SelfInstaller.InstallMe())
+                {
+                  Console.WriteLine(FenvoToApi.ServiceInstalledMessage);
+                }
                 break;
               case "uninstall":
               case "ui":
                 runAsService = false;
-                SelfInstaller.UninstallMe();
-                Console.WriteLine(FenvoToApi.ServiceUninstalledMessage);
+                if (SelfInstaller.UninstallMe())
+                {
+                  Console.WriteLine(FenvoToApi.ServiceUninstalledMessage);
+                }
                 break;
               case "probe":
               case "p":

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using LordaRex;
 using Xunit;
 
@@ -66,6 +67,29 @@ namespace RemoteFidelService.Tests
 
             running.Dispose();
             Assert.ThrowsAny<Exception>(() => running.Proxy.GetServerVersion());
+        }
+    }
+
+    public class InstallTests
+    {
+        // Mono can't install a Windows service, so -install and -uninstall fail and must not print their success messages.
+        [Fact]
+        public void FailedInstallAndUninstallPrintNoSuccess()
+        {
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                typeof(ApiService).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "-install" } });
+                typeof(ApiService).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "-uninstall" } });
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.DoesNotContain(FenvoToApi.ServiceInstalledMessage, output.ToString());
+            Assert.DoesNotContain(FenvoToApi.ServiceUninstalledMessage, output.ToString());
         }
     }
 }
