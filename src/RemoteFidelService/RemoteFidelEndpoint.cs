@@ -10,6 +10,12 @@ namespace RemoteFidelService
 {
 	internal class RemoteFidelEndpoint: System.MarshalByRefObject, LordaRex.IRemoteFidel
 	{
+		// CryptorEngine's key is shared by all the calls that the singleton serves at once
+		private static readonly object CryptorLock = new object();
+
+		// how far a request's timestamp may lie from the server's clock
+		private static readonly TimeSpan RequestLifetime = TimeSpan.FromMinutes(5);
+
 		// Constructor
 		public RemoteFidelEndpoint()
 		{
@@ -36,9 +42,12 @@ namespace RemoteFidelService
 				return StringTable.Get(1208);
 			}
 
-			CryptorEngine.SecurityKey = StringTable.Get(1285);
-			request = CryptorEngine.Decrypt(receive, false);
-			CryptorEngine.SecurityKey = "";
+			lock(CryptorLock)
+			{
+				CryptorEngine.SecurityKey = StringTable.Get(1285);
+				request = CryptorEngine.Decrypt(receive, false);
+				CryptorEngine.SecurityKey = "";
+			}
 
 			string code = Api.StrExtract(request, StringTable.Get(1334), StringTable.Get(1351));
 			string timestamp = Api.StrExtract(request, StringTable.Get(1370), StringTable.Get(1393));
@@ -46,6 +55,10 @@ namespace RemoteFidelService
 			try
 			{
 				DateTime parsedTimestamp = DateTime.ParseExact(timestamp, StringTable.Get(1418), null);
+				if((DateTime.Now - parsedTimestamp).Duration() > RequestLifetime)
+				{
+					return StringTable.Get(1457);  // too old or too new: a request sent again
+				}
 			}
 			catch   // the timestamp is invalid
 			{
@@ -106,9 +119,12 @@ namespace RemoteFidelService
 				return StringTable.Get(1839);  // bad request string
 			}
 
-			CryptorEngine.SecurityKey = StringTable.Get(1285);
-			request = CryptorEngine.Decrypt(receive, false);
-			CryptorEngine.SecurityKey = "";
+			lock(CryptorLock)
+			{
+				CryptorEngine.SecurityKey = StringTable.Get(1285);
+				request = CryptorEngine.Decrypt(receive, false);
+				CryptorEngine.SecurityKey = "";
+			}
 
 			// estrae i campi dalla sessione
 			string code = Api.StrExtract(request, StringTable.Get(1334), StringTable.Get(1351));
@@ -118,6 +134,10 @@ namespace RemoteFidelService
 			try
 			{
 				DateTime parsedTimestamp = DateTime.ParseExact(timestamp, StringTable.Get(1418), null);
+				if((DateTime.Now - parsedTimestamp).Duration() > RequestLifetime)
+				{
+					return StringTable.Get(1457);  // too old or too new: a request sent again
+				}
 			}
 			catch
 			{
