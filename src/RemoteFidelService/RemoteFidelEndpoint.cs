@@ -65,14 +65,12 @@ namespace RemoteFidelService
 				return StringTable.Get(1457);
 			}
 
-			bool badHash = Api.StrExtract(request, StringTable.Get(1500), StringTable.Get(1511)) != Api.Xsha1(code + StringTable.Get(1524) + timestamp);
-			if(badHash)
+			if(Api.StrExtract(request, StringTable.Get(1500), StringTable.Get(1511)) != Api.Xsha1(code + StringTable.Get(1524) + timestamp))
 			{
 				return StringTable.Get(1529);  // bad or altered request string
 			}
 
-			bool emptyCode = code == "";
-			if(emptyCode)
+			if(code == "")
 			{
 				return StringTable.Get(1590);
 			}
@@ -113,8 +111,7 @@ namespace RemoteFidelService
 		{
 			string request = Api.DecodeFrom64(receive);
 
-			bool emptyRequest = request == "";
-			if(emptyRequest)
+			if(request == "")
 			{
 				return StringTable.Get(1839);  // bad request string
 			}
