@@ -42,26 +42,26 @@ namespace FenvoTo
             if(!(osInfo.Platform == PlatformID.Win32NT && osInfo.Version.Major == 5 && osInfo.Version.Minor == 0))
             {
                 // imposta le dipendenze
-                string[] temp = new string[2] {StringTable.Get(237), StringTable.Get(256)};
+                string[] dependencies = new string[2] {StringTable.Get(237), StringTable.Get(256)};
 
-                string p = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                int o = p.LastIndexOf(StringTable.Get(267));
+                string exePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+                int cut = exePath.LastIndexOf(StringTable.Get(267));
 
-                string q = p.Substring(0, o) + StringTable.Get(270);
-                IniFile configuration = new IniFile(q);
+                string iniPath = exePath.Substring(0, cut) + StringTable.Get(270);
+                IniFile configuration = new IniFile(iniPath);
 
-                string r = configuration.IniReadValue(StringTable.Get(1), StringTable.Get(279));
+                string extraDependencies = configuration.IniReadValue(StringTable.Get(1), StringTable.Get(279));
 
-                if(r != "")
+                if(extraDependencies != "")
                 {
-                    foreach(string s in r.Split(','))
+                    foreach(string dependency in extraDependencies.Split(','))
                     {
-                        if(s.Trim() == "") continue;
-                        temp = Api.StringArrayAdd(temp, s);
+                        if(dependency.Trim() == "") continue;
+                        dependencies = Api.StringArrayAdd(dependencies, dependency);
                     }
                 }
 
-                serviceInstaller.ServicesDependedOn = temp;
+                serviceInstaller.ServicesDependedOn = dependencies;
             }
 
             // Add installers to collection. Order is not important.
@@ -89,7 +89,7 @@ namespace FenvoTo
             }
             catch(Exception e)
             {
-                DialogResult result = MessageBox.Show(StringTable.Get(40) + e.Message + StringTable.Get(119));
+                MessageBox.Show(StringTable.Get(40) + e.Message + StringTable.Get(119));
             }
         }
         
