@@ -47,11 +47,11 @@ namespace RemoteFidelService
                 Console.WriteLine(FenvoToApi.ProbeExitMessage);
                 Console.WriteLine("");
                 runAsService = false;
-                ApiService servcopy = new ApiService();
-                servcopy.WriteToEventLog = false; // don't write to event log
-                servcopy.StartService();
+                ApiService probeService = new ApiService();
+                probeService.WriteToEventLog = false; // don't write to event log
+                probeService.StartService();
                 while (Console.ReadKey(true).KeyChar != (char)27) ;
-                servcopy.StopService();
+                probeService.StopService();
                 break;
             }
           }
